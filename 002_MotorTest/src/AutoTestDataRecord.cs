@@ -80,7 +80,7 @@ namespace MotorTest
 
             using (XLWorkbook wb = new XLWorkbook())
             {
-                using (IXLWorksheet ws0 = wb.Worksheets.Add("Sheet1"))
+                IXLWorksheet ws0 = wb.Worksheets.Add("Sheet1");
                 {
                     try
                     {
@@ -137,7 +137,6 @@ namespace MotorTest
                         // swallowed by the empty catch, so the caller cannot tell whether the file
                         // was written.
                         wb.SaveAs(FilePath);
-                        ws0.Dispose();
                         wb.Dispose();
                     }
                     catch

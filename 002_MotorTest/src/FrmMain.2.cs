@@ -353,6 +353,8 @@ namespace MotorTest
                 };
                 RsMbRtu.SerialPortInni(this.ComConfigRs.PortName, this.ComConfigRs.BaudRate, this.ComConfigRs.DataBits, this.ComConfigRs.StopBits, this.ComConfigRs.Parity);
                 RsMbRtu.Open();
+                // Set before the loop starts; btnConnectRs_Click clears it again when the port did not open.
+                Rs_Connect_state = true;
                 //循环读取
                 Task.Run(new Action(() =>
                 {

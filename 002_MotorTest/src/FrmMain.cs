@@ -588,7 +588,8 @@ namespace MotorTest
             if (read.IsSuccess)
             {
                 short a = ConverHelper.BytesToShortBigEndian(read.Content);
-                decimal c = a;
+                // Written by SetMtMinSpeed in tenths, so it is read back the same way.
+                decimal c = a / 10m;
                 return c;
             }
             return -9999;

@@ -1,0 +1,35 @@
+// Stand-in devices: the linear scale (光栅), Modbus RTU slave 1, registers 0-1 the motor's actual position.
+using System;
+
+namespace DeviceSim
+{
+    /// <summary>
+    /// 光栅：寄存器 0–1 为位置（0.0001 mm），首字节为符号，负值低三字节存 值 + 65536
+    /// </summary>
+    public class LinearScale : RtuDevice
+    {
+        private readonly MotorController motor;
+
+        public LinearScale(MotorController motor)
+        {
+            this.motor = motor;
+        }
+
+        protected override bool Accepts(byte[] frame)
+        {
+            return frame[0] == 1;
+        }
+
+        protected override ushort Read(int address)
+        {
+            int value = (int)Math.Round(motor.Physical * 10000), low = value < 0 ? value + 65536 : value;
+            ushort[] words = { (ushort)((value < 0 ? 0xFF00 : 0) | low >> 16 & 0xFF), (ushort)low };
+            return words[address];
+        }
+
+        protected override void Write(int address, ushort value)
+        {
+            throw new IndexOutOfRangeException();
+        }
+    }
+}
