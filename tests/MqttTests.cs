@@ -1,6 +1,4 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Common.Communication.Mqtt;
@@ -10,31 +8,10 @@ namespace Tests
 {
     public class MqttTests
     {
-        private static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
-        private static bool WaitFor(Func<bool> done)
-        {
-            for (DateTime end = DateTime.Now.AddSeconds(10); !done(); Thread.Sleep(20))
-            {
-                if (DateTime.Now > end)
-                {
-                    return false;
-                }
-            }
-            return true;
-        }
-
         [Fact]
         public void MessagesFlowBothWaysAndStateFollowsConnection()
         {
-            int port = FreePort();
+            int port = PlcTests.FreePort();
             var service = new Mqtt_Service { User = "admin", Password = "123456" };
             var client = new Mqtt_Client();
             string atService = null, atClient = null;
@@ -45,18 +22,18 @@ namespace Tests
             {
                 Assert.False(service.State);
                 client.Connect("127.0.0.1", port, "admin", "123456");
-                Assert.True(WaitFor(() => client.State && service.State));
+                Assert.True(FormHost.WaitFor(() => client.State && service.State, 10000));
 
                 Assert.True(client.Send("motor/up", Encoding.UTF8.GetBytes("位置 12.5")));
                 Assert.Equal("motor/up:位置 12.5", atService);
 
                 service.Send("motor/down", Encoding.UTF8.GetBytes("回零"));
-                Assert.True(WaitFor(() => atClient != null));
+                Assert.True(FormHost.WaitFor(() => atClient != null, 10000));
                 Assert.Equal("motor/down:回零", atClient);
 
                 client.Close();
                 Assert.False(client.State);
-                Assert.True(WaitFor(() => !service.State));
+                Assert.True(FormHost.WaitFor(() => !service.State, 10000));
             }
             finally
             {
@@ -67,7 +44,7 @@ namespace Tests
         [Fact]
         public void WrongPasswordIsRefused()
         {
-            int port = FreePort();
+            int port = PlcTests.FreePort();
             var service = new Mqtt_Service { User = "admin", Password = "123456" };
             var client = new Mqtt_Client();
             var refused = new ManualResetEventSlim();

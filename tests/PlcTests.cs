@@ -1,7 +1,6 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 using Common;
 using DeviceSim;
 using HslCommunication.ModBus;
@@ -11,25 +10,13 @@ namespace Tests
 {
     public class PlcTests
     {
-        private static int FreePort()
+        internal static int FreePort()
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
             int port = ((IPEndPoint)l.LocalEndpoint).Port;
             l.Stop();
             return port;
-        }
-
-        private static bool WaitFor(Func<bool> done)
-        {
-            for (DateTime end = DateTime.Now.AddSeconds(10); !done(); Thread.Sleep(20))
-            {
-                if (DateTime.Now > end)
-                {
-                    return false;
-                }
-            }
-            return true;
         }
 
         private static void RoundTrip<T>(NetworkDeviceBaseEx plc, string addr, T value)
@@ -47,7 +34,7 @@ namespace Tests
             var plc = PLCCommon.InitPlc(PlcType.三菱.ToString(), "127.0.0.1", port);
             try
             {
-                Assert.True(WaitFor(() => plc.ConnectStatus));
+                Assert.True(FormHost.WaitFor(() => plc.ConnectStatus, 10000));
                 RoundTrip(plc, "D100", (short)-12);
                 RoundTrip(plc, "D101", (ushort)65000);
                 RoundTrip(plc, "D102", -123456);
@@ -102,7 +89,7 @@ namespace Tests
             slave.Start();
             try
             {
-                Assert.True(WaitFor(() => plc.ConnectStatus));
+                Assert.True(FormHost.WaitFor(() => plc.ConnectStatus, 10000));
                 Assert.True(plc.PLCWrite("DB1.100", (short)7).IsSuccess);
 
                 slave.Stop();
@@ -113,7 +100,7 @@ namespace Tests
                 Assert.Equal("PLC未连接", plc.PLCRead<short>("DB1.100").Message);
 
                 slave.Start();
-                Assert.True(WaitFor(() => plc.ConnectStatus));
+                Assert.True(FormHost.WaitFor(() => plc.ConnectStatus, 10000));
                 Assert.Equal(7, plc.PLCRead<short>("DB1.100").Content);
             }
             finally
@@ -136,7 +123,7 @@ namespace Tests
                 Assert.Equal("设备未连接", modbus.Write("0", (short)1).Message);
 
                 modbus.ConnectServer();
-                Assert.True(WaitFor(() => modbus.Status));
+                Assert.True(FormHost.WaitFor(() => modbus.Status, 10000));
                 Assert.True(modbus.Write("10", (short)-5).IsSuccess);
                 Assert.True(modbus.Write("11", (ushort)60000).IsSuccess);
                 Assert.True(modbus.Write("12", new byte[] { 0x12, 0x34, 0x56, 0x78 }).IsSuccess);
