@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class CommonTests
+    public class CommonTests : KeepsSettings
     {
         private static BetaRayData Ray(params decimal[] data)
         {

@@ -1,3 +1,4 @@
+using Microsoft.Win32;
 using MotorTest;
 using System;
 using System.Collections.Generic;
@@ -148,6 +149,29 @@ namespace Tests
                 lock (output) output.Append(value);
                 inner.Write(value);
             }
+        }
+    }
+
+    /// <summary>
+    /// Base of the tests that save MotorTest's settings (HKCU\Software\MotorTest): each test puts them back as they were.
+    /// </summary>
+    public abstract class KeepsSettings : IDisposable
+    {
+        private const string KeyPath = @"Software\MotorTest";
+        private readonly Dictionary<string, object> values;
+
+        protected KeepsSettings()
+        {
+            using (var key = Registry.CurrentUser.OpenSubKey(KeyPath))
+                values = key?.GetValueNames().ToDictionary(n => n, n => key.GetValue(n));
+        }
+
+        public void Dispose()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(KeyPath, false);
+            if (values == null) return;
+            using (var key = Registry.CurrentUser.CreateSubKey(KeyPath))
+                foreach (var v in values) key.SetValue(v.Key, v.Value);
         }
     }
 }

@@ -16,7 +16,7 @@ namespace Tests
     /// <summary>
     /// Motor jobs through FrmMain, with the motor controller and the linear scale stand-ins on socat pty pairs.
     /// </summary>
-    public class MotorTests
+    public class MotorTests : KeepsSettings
     {
         /// <summary>
         /// The window, the two lines and the devices behind them; Dispose closes the ports, the window and socat.

@@ -11,7 +11,7 @@ namespace Tests
     /// <summary>
     /// The MotorTest window's own jobs, through FrmMain as Program starts it.
     /// </summary>
-    public class WindowTests
+    public class WindowTests : KeepsSettings
     {
         [Fact]
         public void OpensWithBuildTitleAndStartLog()
