@@ -309,6 +309,12 @@ namespace Tests
                 rig.Host.Click("btnScram");
                 Assert.True(FormHost.WaitFor(() => rig.Log().Contains("自动测试中断，已手动停止") && rig.Host.Ui(() => rig.Host.Get<UIButton>("btnAutoTest").Enabled), 10000));
                 Assert.InRange(Read(rig.Folder + "/stop.xlsx").Count, 1, 3);
+
+                // A cancelled file choice starts no test, even after earlier runs.
+                rig.Host.Click("btnAutoTest");
+                rig.Host.Answer(false);
+                System.Threading.Thread.Sleep(1000);
+                Assert.Equal(3, rig.Log().Split('\n').Count(l => l.EndsWith("自动测试开始")));
             }
         }
 

@@ -59,6 +59,7 @@ namespace Tests
                     new { Type = "float", Change = 0, Value = "3.25", Digit = 0, Read = "3.25" },
                     new { Type = "double", Change = 0, Value = "6.283", Digit = 2, Read = "6.28" },
                     new { Type = "bool", Change = 0, Value = "1", Digit = 0, Read = "True" },
+                    new { Type = "bool", Change = -1, Value = "1", Digit = 0, Read = "False" },
                     new { Type = "string", Change = 0, Value = "AB", Digit = 0, Read = "AB" },
                 };
                 foreach (var c in cases)

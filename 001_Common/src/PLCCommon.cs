@@ -552,7 +552,7 @@ namespace Common
                     var oRBool = plcObj.PLCRead<bool>(addr);
                     if (oRBool.IsSuccess)
                     {
-                        if (ff == -1)
+                        if (change == -1)
                         {
                             result = !oRBool.Content; ;
                         }

@@ -463,6 +463,8 @@ namespace MotorTest
             {
                 if (dialog.ShowDialog() != DialogResult.OK)
                 {
+                    // A record without a file, so that a cancelled choice never runs on a previous test's file.
+                    this.AutoTestDataRecord = new AutoTestDataRecord();
                     return;
                 }
                 btnAutoTest.Enabled = false;
