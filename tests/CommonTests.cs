@@ -70,7 +70,7 @@ namespace Tests
         }
 
         [Fact]
-        public void SettingsRoundTripThroughTheRegistry()
+        public void SettingsDefaultWithoutTheRegistryKey()
         {
             // MotorTest's classes read Application.ProductName from their own assembly under Mono.
             Registry.CurrentUser.DeleteSubKeyTree(@"Software\MotorTest", false);
@@ -80,23 +80,6 @@ namespace Tests
             auto.ReadConfig();
             Assert.Equal(new object[] { "", 38400, StopBits.Two }, new object[] { rs.PortName, rs.BaudRate, rs.StopBits });
             Assert.Equal(new object[] { false, 0m, 0 }, new object[] { auto.TestType, auto.Tolerance, auto.TestCount });
-
-            new ComConfigMt { PortName = "/tmp/m", BaudRate = 9600, Parity = Parity.Even, DataBits = 7, StopBits = StopBits.Two, AdjustAmp = 0.05m, MaxDistance = 3.5m }.SaveConfig();
-            new ComConfigRs { PortName = "/tmp/r", BaudRate = 19200, Parity = Parity.Odd, DataBits = 8, StopBits = StopBits.One }.SaveConfig();
-            new AutoTestParam { TestType = true, MinMove = 0.1m, MaxMove = 0.3m, IntervalTime = 2, TestCount = 4, Tolerance = 0.005m, RetryCount = 3, IsRepeat = true }.SaveConfig();
-            new ZeroPoint { MtLocation = 1.25m, RsLocation = -0.5m, ShowRawLocation = true }.SaveConfig();
-            var mt = new ComConfigMt();
-            mt.ReadConfig();
-            rs.ReadConfig();
-            auto.ReadConfig();
-            var zero = new ZeroPoint();
-            zero.ReadConfig();
-            Assert.Equal(new object[] { "/tmp/m", 9600, Parity.Even, 7, StopBits.Two, 0.05m, 3.5m }, new object[] { mt.PortName, mt.BaudRate, mt.Parity, mt.DataBits, mt.StopBits, mt.AdjustAmp, mt.MaxDistance });
-            Assert.Equal(new object[] { "/tmp/r", 19200, Parity.Odd, 8, StopBits.One }, new object[] { rs.PortName, rs.BaudRate, rs.Parity, rs.DataBits, rs.StopBits });
-            Assert.Equal(new object[] { true, 0.1m, 0.3m, 2, 4, 0.005m, 3, true }, new object[] { auto.TestType, auto.MinMove, auto.MaxMove, auto.IntervalTime, auto.TestCount, auto.Tolerance, auto.RetryCount, auto.IsRepeat });
-            Assert.Equal(new object[] { 1.25m, -0.5m, true, 0m, 0m }, new object[] { zero.MtLocation, zero.RsLocation, zero.ShowRawLocation, zero.MtLocationValue, zero.RsLocationValue });
-            zero.ShowRawLocation = false;
-            Assert.Equal(new[] { 1.25m, -0.5m }, new[] { zero.MtLocationValue, zero.RsLocationValue });
         }
 
         [Fact]

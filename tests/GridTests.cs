@@ -16,7 +16,7 @@ namespace Tests
     public class GridTestRow
     {
         [SugarColumn(IsPrimaryKey = true)]
-        [DataGridView(Text = "编号", Width = 60, ReadOnly = true)]
+        [DataGridView(Width = 60, ReadOnly = true)]
         public int Id { get; set; }
         [DataGridView(Text = "名称", Width = 120)]
         public string Name { get; set; }
@@ -47,7 +47,8 @@ namespace Tests
                 var list = Rows(1, 2);
                 dgv.LoadData(list);
                 var cols = dgv.Columns.Cast<DataGridViewColumn>().ToList();
-                Assert.Equal(new[] { "编号", "名称", "Value" }, cols.Select(c => c.HeaderText));
+                // Without Text the header keeps the property name.
+                Assert.Equal(new[] { "Id", "名称", "Value" }, cols.Select(c => c.HeaderText));
                 Assert.Equal(new[] { 60, 120 }, new[] { cols[0].Width, cols[1].Width });
                 Assert.Equal(new[] { true, true, false }, cols.Select(c => c.Visible));
                 Assert.Equal(new[] { true, false }, new[] { cols[0].ReadOnly, cols[1].ReadOnly });

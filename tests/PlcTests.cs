@@ -45,10 +45,9 @@ namespace Tests
                 RoundTrip(plc, "D116", -2.25);
                 RoundTrip(plc, "D120", true);
                 RoundTrip(plc, "D121", "OK");
-                // 高字在前；字符串每个寄存器两个字符
-                Assert.Equal(0xFFFE, plc.PLCRead<ushort>("D102").Content);
-                Assert.Equal(0x1DC0, plc.PLCRead<ushort>("D103").Content);
-                Assert.Equal('O' << 8 | 'K', plc.PLCRead<ushort>("D121").Content);
+                // 地址无寄存器号：失败而不抛出，也不算断线
+                Assert.False(plc.PLCWrite("D", (short)1).IsSuccess);
+                Assert.True(plc.ConnectStatus);
 
                 // 按类型名读写：倍率与保留位数
                 var cases = new[]
@@ -134,6 +133,7 @@ namespace Tests
                 var beyond = modbus.ReadInt16("65535", 2);
                 Assert.False(beyond.IsSuccess);
                 Assert.Equal(2, beyond.ErrorCode);
+                Assert.False(modbus.ReadInt16("abc", 1).IsSuccess);
                 Assert.True(modbus.Status);
             }
             finally

@@ -14,6 +14,7 @@ namespace Tests
         [SugarColumn(IsPrimaryKey = true)]
         public int Id { get; set; }
         public string Name { get; set; }
+        [SplitField]
         public DateTime Time { get; set; }
         public decimal Value { get; set; }
     }
@@ -119,17 +120,16 @@ namespace Tests
         }
 
         [Fact]
-        public void DeleteTableDropsOlderWeeks()
+        public void DeleteTableDropsOlderWeeksAndKeepsNewerRows()
         {
-            WeekTables("20240101:1,2", "20240108:8", "20240115:15");
+            // Each week numbers its rows from 1, so the old weeks' keys repeat in the newer week.
+            WeekTables("20261123:1,2", "20261130:1,2,3", "20261207:1,2");
             try
             {
                 var db = SqlHelper.DataDb;
-                SqlHelper.DeleteTable<SqlTestRow>(new DateTime(2024, 1, 8), db.SplitHelper<SqlTestRow>().GetTables());
-                var left = db.SplitHelper<SqlTestRow>().GetTables();
-                Assert.Equal(new[] { "SqlTestRow_20240108", "SqlTestRow_20240115" }, left.Select(t => t.TableName).OrderBy(s => s));
-                Assert.Equal(new DateTime(2024, 1, 15), left.Max(t => t.Date));
-                Assert.Equal(8, db.Queryable<SqlTestRow>().SplitTable(t => t.InTableNames("SqlTestRow_20240108")).ToListEx().Single().Id);
+                SqlHelper.DeleteTable<SqlTestRow>(new DateTime(2026, 12, 1), db.SplitHelper<SqlTestRow>().GetTables());
+                Assert.Equal(new[] { "SqlTestRow_20261207" }, db.SplitHelper<SqlTestRow>().GetTables().Select(t => t.TableName));
+                Assert.Equal(new[] { 1, 2 }, db.Queryable<SqlTestRow>().SplitTable(t => t.InTableNames("SqlTestRow_20261207")).ToListEx().Select(r => r.Id));
             }
             finally
             {

@@ -56,6 +56,14 @@ namespace SqlSugar
         public bool IsPrimaryKey { get; set; }
     }
 
+    /// <summary>
+    /// 分表字段：按其日期所在周的周一选周表
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Property)]
+    public class SplitFieldAttribute : Attribute
+    {
+    }
+
     public class SplitTableInfo
     {
         public string TableName { get; set; }
@@ -231,7 +239,7 @@ namespace SqlSugar
         }
 
         /// <summary>
-        /// 在 T 的每张周表中执行
+        /// 每行在其分表字段（SplitField）所在的周表 T_yyyyMMdd 中执行
         /// </summary>
         public SugarCommand<T> SplitTable()
         {
@@ -250,18 +258,25 @@ namespace SqlSugar
             var used = _kind == "INSERT" ? props : _kind == "DELETE" ? keys : props.Except(keys).Concat(keys).ToArray();
             int set = _kind == "UPDATE" ? props.Length - keys.Length : 0;
             var eq = used.Select((p, i) => $"\"{p.Name}\"=@p{i}").ToArray();
-            var tables = _split ? _db.SplitHelper<T>().GetTables().Select(t => t.TableName) : new[] { typeof(T).Name };
-            int count = 0;
-            foreach (var table in tables)
+            var splitField = props.FirstOrDefault(p => p.GetCustomAttribute<SplitFieldAttribute>() != null);
+            if (_split && splitField == null)
             {
-                string where = " WHERE " + string.Join(" AND ", eq.Skip(set));
+                throw new InvalidOperationException(typeof(T).Name + " 没有 SplitField 分表字段");
+            }
+            string where = " WHERE " + string.Join(" AND ", eq.Skip(set));
+            int count = 0;
+            foreach (var row in _rows)
+            {
+                string table = typeof(T).Name;
+                if (_split)
+                {
+                    var date = ((DateTime)splitField.GetValue(row)).Date;
+                    table += "_" + date.AddDays(-(((int)date.DayOfWeek + 6) % 7)).ToString("yyyyMMdd");
+                }
                 string sql = _kind == "INSERT"
                     ? $"INSERT INTO \"{table}\" ({string.Join(",", used.Select(p => "\"" + p.Name + "\""))}) VALUES ({string.Join(",", used.Select((p, i) => "@p" + i))})"
                     : _kind == "UPDATE" ? $"UPDATE \"{table}\" SET {string.Join(",", eq.Take(set))}{where}" : $"DELETE FROM \"{table}\"{where}";
-                foreach (var row in _rows)
-                {
-                    count += _db.Execute(sql, used.Select((p, i) => new SugarParameter("@p" + i, p.GetValue(row))).ToArray());
-                }
+                count += _db.Execute(sql, used.Select((p, i) => new SugarParameter("@p" + i, p.GetValue(row))).ToArray());
             }
             return count;
         }

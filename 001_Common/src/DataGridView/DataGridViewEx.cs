@@ -42,7 +42,7 @@ namespace Common.DataGridView
                     {
 
                         // An empty Text keeps the property name as the header.
-                        if (attribute.Text != "")
+                        if (!attribute.Text.IsNull())
                         {
                             dgvCol.HeaderText = attribute.Text;
                         }

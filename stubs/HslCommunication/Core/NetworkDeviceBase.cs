@@ -55,10 +55,16 @@ namespace HslCommunication.Core.Net
         }
 
         /// <summary>
-        /// 发送一个请求 PDU，返回应答 PDU；通信失败错误码为负，从站异常应答错误码为异常码
+        /// 按地址末尾的寄存器号生成请求 PDU 并发送，返回应答 PDU；地址无寄存器号时返回失败，
+        /// 通信失败错误码为负，从站异常应答错误码为异常码
         /// </summary>
-        private OperateResult<byte[]> Request(byte[] pdu)
+        private OperateResult<byte[]> Request(string address, Func<ushort, byte[]> makePdu)
         {
+            if (!ushort.TryParse(Regex.Match(address ?? "", @"\d+$").Value, out ushort register))
+            {
+                return new OperateResult<byte[]>("地址格式错误：" + address);
+            }
+            var pdu = makePdu(register);
             lock (sync)
             {
                 if (socket == null)
@@ -113,18 +119,12 @@ namespace HslCommunication.Core.Net
             return buffer;
         }
 
-        private static int Register(string address)
-        {
-            return int.Parse(Regex.Match(address, @"\d+$").Value);
-        }
-
         /// <summary>
         /// 读取多个寄存器（功能码 3），返回寄存器字节
         /// </summary>
         protected OperateResult<byte[]> Read(string address, ushort length)
         {
-            int register = Register(address);
-            var answer = Request(new byte[] { 3, (byte)(register >> 8), (byte)register, (byte)(length >> 8), (byte)length });
+            var answer = Request(address, register => new byte[] { 3, (byte)(register >> 8), (byte)register, (byte)(length >> 8), (byte)length });
             if (!answer.IsSuccess)
             {
                 return answer;
@@ -164,8 +164,7 @@ namespace HslCommunication.Core.Net
         /// </summary>
         public OperateResult Write(string address, ushort value)
         {
-            int register = Register(address);
-            return Request(new byte[] { 6, (byte)(register >> 8), (byte)register, (byte)(value >> 8), (byte)value });
+            return Request(address, register => new byte[] { 6, (byte)(register >> 8), (byte)register, (byte)(value >> 8), (byte)value });
         }
 
         /// <summary>
@@ -173,15 +172,17 @@ namespace HslCommunication.Core.Net
         /// </summary>
         public OperateResult Write(string address, byte[] value)
         {
-            int register = Register(address);
-            var pdu = new byte[6 + value.Length];
-            pdu[0] = 16;
-            pdu[1] = (byte)(register >> 8);
-            pdu[2] = (byte)register;
-            pdu[4] = (byte)(value.Length / 2);
-            pdu[5] = (byte)value.Length;
-            value.CopyTo(pdu, 6);
-            return Request(pdu);
+            return Request(address, register =>
+            {
+                var pdu = new byte[6 + value.Length];
+                pdu[0] = 16;
+                pdu[1] = (byte)(register >> 8);
+                pdu[2] = (byte)register;
+                pdu[4] = (byte)(value.Length / 2);
+                pdu[5] = (byte)value.Length;
+                value.CopyTo(pdu, 6);
+                return pdu;
+            });
         }
 
         public OperateResult Write(string address, short value) => Write(address, (ushort)value);
