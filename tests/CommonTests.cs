@@ -92,7 +92,8 @@ namespace Tests
             record.AddData(0, 1, 0.998m, 1.002m, 1);
             record.AddData(1, 1, 1.999m, 2.001m, 2);
             record.AddData(2, -1, 1.001m, 1.010m, 1);
-            Assert.Equal(new[] { 0m, 0m, 1.002m }, record.ListTestData.ConvertAll(x => x.RepeatDifference));
+            // A target visited again: the change of the scale reading since the first visit.
+            Assert.Equal(new[] { 0m, 0m, 0.008m }, record.ListTestData.ConvertAll(x => x.RepeatDifference));
             record.ExportTestData();
             using (var wb = new XLWorkbook(file))
             {
@@ -101,7 +102,7 @@ namespace Tests
                 Assert.Equal(4, ws.LastRowUsed().RowNumber());
                 Assert.Equal(-0.009, ws.Cell(4, 7).GetDouble(), 6);
                 Assert.Equal(-0.001, ws.Cell(4, 8).GetDouble(), 6);
-                Assert.Equal(1.002, ws.Cell(4, 9).GetDouble(), 6);
+                Assert.Equal(0.008, ws.Cell(4, 9).GetDouble(), 6);
                 Assert.Equal(XLColor.Red.Color.ToArgb(), ws.Cell(4, 7).Style.Font.FontColor.Color.ToArgb());
                 Assert.False(ws.Cell(3, 7).Style.Font.FontColor.ColorType == XLColorType.Color && ws.Cell(3, 7).Style.Font.FontColor.Color.ToArgb() == XLColor.Red.Color.ToArgb());
             }

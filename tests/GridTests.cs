@@ -24,6 +24,11 @@ namespace Tests
         public decimal Value { get; set; }
     }
 
+    public class GridNullableRow
+    {
+        public int? Count { get; set; }
+    }
+
     public class GridTests
     {
         private class Grid : DataGridView
@@ -58,6 +63,9 @@ namespace Tests
                 Assert.Equal(new[] { "1 n1 1.5", "2 n2 2.5" }, back.Select(r => $"{r.Id} {r.Name} {r.Value}"));
                 dgv.CurrentCell = dgv.Rows[1].Cells[1];
                 Assert.Same(list[1], dgv.GetSelectData<GridTestRow>());
+
+                dgv.LoadData(new List<GridNullableRow> { new GridNullableRow { Count = 3 } });
+                Assert.Equal(3, dgv.GetData<GridNullableRow>()[0].Count);
             }
         }
 
@@ -78,6 +86,11 @@ namespace Tests
                     Assert.True(dgv.SaveData<GridTestRow>(db));
                     var saved = db.Queryable<GridTestRow>().ToList().Select(r => $"{r.Id} {r.Name} {r.Value}");
                     Assert.Equal(new[] { "2 改 2.5", "3 n3 3.5", "4 n4 4.5" }, saved);
+
+                    // A second save compares against what the first one saved.
+                    dgv.Rows.Add(5, "n5", 5.5m);
+                    Assert.True(dgv.SaveData<GridTestRow>(db));
+                    Assert.Equal(4, db.Queryable<GridTestRow>().ToList().Count);
 
                     dgv.LoadData(new List<string>());
                     Assert.False(dgv.SaveData<GridTestRow>(db));

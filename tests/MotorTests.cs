@@ -143,6 +143,9 @@ namespace Tests
                 SamplingData last = rig.Host.Ui(() => rig.Host.Form.Sampling.ListSamplingData.Last());
                 Assert.Equal(1.5m, last.MtLocation);
                 Assert.Equal(1.5m, last.RsLocation);
+                // A negative count: the first byte is the sign, the 24-bit count is two's complement.
+                rig.Motor[36] = unchecked((ushort)-500);
+                rig.Shows("lblRsLocation", "-0.500mm");
 
                 rig.Host.Click("btnConnectRs");
                 rig.Shows("btnConnectRs", "连接光栅");
@@ -278,19 +281,36 @@ namespace Tests
                 Assert.True(FormHost.WaitFor(() => rig.Log().Contains("请先连接电机控制器")));
                 Assert.Contains("请先连接电机控制器", FormHost.Output);
 
-                rig.Motor[53] = 1002;
+                // With coefficient 0.998 the scale always moves a little less than the step, so the motor's own
+                // position decides a miss, and RetryCount 0 ends the test at the first one.
+                rig.Motor[53] = 998;
                 rig.Connect();
                 rig.Host.Ui(() =>
                 {
                     form.ComConfigMt.MaxDistance = 1;
-                    form.AutoTestParam = new AutoTestParam { TestType = false, MinMove = 0.55m, MaxMove = 0.65m, IntervalTime = 1, TestCount = 1, Tolerance = 0.005m, RetryCount = 3, IsRepeat = false };
+                    form.AutoTestParam = new AutoTestParam { TestType = false, MinMove = 0.55m, MaxMove = 0.65m, IntervalTime = 1, TestCount = 1, Tolerance = 0.005m, RetryCount = 0, IsRepeat = false };
                 });
                 List<TestData> rows = Run(rig, "outin.xlsx", 1);
                 Assert.Equal(4, rows.Count);
                 Assert.Equal(1m, rows.Where(r => r.MoveDistance > 0).Sum(r => r.MoveDistance));
                 Assert.Equal(-1m, rows.Where(r => r.MoveDistance < 0).Sum(r => r.MoveDistance));
                 Assert.Equal(0m, rows.Last().MtLocation);
-                Assert.InRange(decimal.Parse(rig.Text("txtNewXiShu")), 1.001m, 1.003m);
+                Assert.InRange(decimal.Parse(rig.Text("txtNewXiShu")), 0.997m, 0.999m);
+
+                // Fixed step, out and in: retraction steps are negative, and a path taken by something else meanwhile
+                // is reported, not shown as done.
+                rig.Host.Ui(() =>
+                {
+                    form.AutoTestParam.TestType = true;
+                    form.AutoTestParam.MaxMove = form.AutoTestParam.MinMove = 0.5m;
+                });
+                rig.Host.Click("btnAutoTest");
+                rig.Host.SaveAs(rig.Folder + "/taken.xlsx");
+                Directory.CreateDirectory(rig.Folder + "/taken.xlsx");
+                Assert.True(FormHost.WaitFor(() => rig.Log().Contains("测试数据保存失败"), 20000));
+                rows = rig.Host.Ui(() => form.AutoTestDataRecord.ListTestData.ToList());
+                Assert.Equal(new[] { 0.5m, 0.5m, -0.5m, -0.5m }, rows.Select(r => r.MoveDistance));
+                Assert.Equal(1, rig.Log().Split('\n').Count(l => l.EndsWith("自动测试完成")));
 
                 rig.Host.Ui(() =>
                 {
@@ -314,7 +334,7 @@ namespace Tests
                 rig.Host.Click("btnAutoTest");
                 rig.Host.Answer(false);
                 System.Threading.Thread.Sleep(1000);
-                Assert.Equal(3, rig.Log().Split('\n').Count(l => l.EndsWith("自动测试开始")));
+                Assert.Equal(4, rig.Log().Split('\n').Count(l => l.EndsWith("自动测试开始")));
             }
         }
 

@@ -45,6 +45,8 @@ namespace Tests
                 RoundTrip(plc, "D116", -2.25);
                 RoundTrip(plc, "D120", true);
                 RoundTrip(plc, "D121", "OK");
+                Assert.True(plc.PLCWrite("D122", "MOTOR1").IsSuccess);
+                Assert.Equal("MOTOR1", plc.PLCRead<string>("D122", 3).Content);
                 // 地址无寄存器号：失败而不抛出，也不算断线
                 Assert.False(plc.PLCWrite("D", (short)1).IsSuccess);
                 Assert.True(plc.ConnectStatus);
@@ -102,6 +104,16 @@ namespace Tests
                 slave.Start();
                 Assert.True(FormHost.WaitFor(() => plc.ConnectStatus, 10000));
                 Assert.Equal(7, plc.PLCRead<short>("DB1.100").Content);
+
+                // A lost connection is seen by the reads and writes by type name too.
+                slave.Stop();
+                Assert.False(plc.PLCRead("DB1.100", "int16", out text));
+                Assert.False(plc.ConnectStatus);
+                slave.Start();
+                Assert.True(FormHost.WaitFor(() => plc.ConnectStatus, 10000));
+                slave.Stop();
+                Assert.False(plc.PLCWrite("int16", "DB1.100", 0, "8", out string error));
+                Assert.False(plc.ConnectStatus);
             }
             finally
             {

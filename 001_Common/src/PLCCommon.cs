@@ -17,6 +17,7 @@ namespace Common
     {
         private System.Threading.Tasks.Task TaskConnect;
         private bool ConnectStatusValue;
+        private readonly object ConnectLock = new object();
 
 
         /// <summary>
@@ -52,17 +53,20 @@ namespace Common
         /// </summary>
         public void ConnectServer()
         {
-            if (TaskConnect == null)
+            lock (ConnectLock)
             {
-                TaskConnect = new System.Threading.Tasks.Task(ConnectServerAsync);
-                TaskConnect.Start();
-            }
-            else
-            {
-                if (TaskConnect.Status == System.Threading.Tasks.TaskStatus.RanToCompletion || TaskConnect.Status == System.Threading.Tasks.TaskStatus.Faulted)
+                if (TaskConnect == null)
                 {
                     TaskConnect = new System.Threading.Tasks.Task(ConnectServerAsync);
                     TaskConnect.Start();
+                }
+                else
+                {
+                    if (TaskConnect.Status == System.Threading.Tasks.TaskStatus.RanToCompletion || TaskConnect.Status == System.Threading.Tasks.TaskStatus.Faulted)
+                    {
+                        TaskConnect = new System.Threading.Tasks.Task(ConnectServerAsync);
+                        TaskConnect.Start();
+                    }
                 }
             }
 
@@ -76,6 +80,15 @@ namespace Common
                 var result = Obj.ConnectServer();
                 ConnectStatus = result.IsSuccess;
                 System.Threading.Thread.Sleep(1000);
+            }
+            // 本任务结束前又断开时，ConnectServer 看到的仍是运行中的任务，这里再检查一次
+            lock (ConnectLock)
+            {
+                TaskConnect = null;
+            }
+            if (!ConnectStatus && !IsDispose)
+            {
+                ConnectServer();
             }
         }
 
@@ -104,7 +117,7 @@ namespace Common
         {
             if (ConnectStatus)
             {
-                var isSuccess = PLCCommon.PLCWrite(Obj, addr, type, change, value, out result);
+                var isSuccess = PLCCommon.PLCWrite(Obj, addr, type, change, value, out result, SetPlcObjResult);
                 return isSuccess;
             }
             else
@@ -121,12 +134,13 @@ namespace Common
         /// </summary>
         /// <typeparam name="T"></typeparam>
         /// <param name="addr">读取地址</param>
+        /// <param name="length">字符串读取的长度</param>
         /// <returns></returns>
-        public OperateResult<T> PLCRead<T>(string addr)
+        public OperateResult<T> PLCRead<T>(string addr, ushort length = 1)
         {
             if (ConnectStatus)
             {
-                var result = PLCCommon.PLCRead<T>(Obj, addr);
+                var result = PLCCommon.PLCRead<T>(Obj, addr, length);
                 SetPlcObjResult(result);
                 return result;
             }
@@ -139,7 +153,7 @@ namespace Common
         {
             if (ConnectStatus)
             {
-                var isSuccess = PLCCommon.PLCRead(Obj, addr, type, out result, change, digit);
+                var isSuccess = PLCCommon.PLCRead(Obj, addr, type, out result, change, digit, SetPlcObjResult);
                 return isSuccess;
             }
             else
@@ -355,8 +369,9 @@ namespace Common
         /// <typeparam name="T"></typeparam>
         /// <param name="plcObj">连接实例</param>
         /// <param name="addr">读取起始地址</param>
+        /// <param name="length">字符串读取的长度</param>
         /// <returns></returns>
-        public static OperateResult<T> PLCRead<T>(this NetworkDeviceBase plcObj, string addr)
+        public static OperateResult<T> PLCRead<T>(this NetworkDeviceBase plcObj, string addr, ushort length = 1)
         {
             OperateResult<T> result = new OperateResult<T>();
 
@@ -398,7 +413,7 @@ namespace Common
                 else if (typeof(T) == typeof(bool))
                     result = (OperateResult<T>)Convert.ChangeType(plcObj.ReadBool(addr), typeof(OperateResult<T>));
                 else if (typeof(T) == typeof(string))
-                    result = (OperateResult<T>)Convert.ChangeType(plcObj.ReadString(addr, 1), typeof(OperateResult<T>));
+                    result = (OperateResult<T>)Convert.ChangeType(plcObj.ReadString(addr, length), typeof(OperateResult<T>));
 
                 return result;
             }
@@ -419,8 +434,9 @@ namespace Common
         /// <param name="result">读取结果</param>
         /// <param name="change">倍率</param>
         /// <param name="digit">保留位数</param>
+        /// <param name="checkResult">检查读取结果（判断是否断线）</param>
         /// <returns></returns>
-        public static bool PLCRead(this NetworkDeviceBase plcObj, string addr, string type, out object result, int change, int digit)
+        public static bool PLCRead(this NetworkDeviceBase plcObj, string addr, string type, out object result, int change, int digit, Action<OperateResult> checkResult = null)
         {
             float ff = change;
             if (change < 0)
@@ -433,6 +449,7 @@ namespace Common
                 case "string":
 
                     var oRstring = plcObj.PLCRead<string>(addr);
+                    checkResult?.Invoke(oRstring);
                     if (oRstring.IsSuccess)
                     {
                         result = oRstring.Content;
@@ -445,6 +462,7 @@ namespace Common
                     break;
                 case "uint16":
                     var oRU1216 = plcObj.PLCRead<ushort>(addr);
+                    checkResult?.Invoke(oRU1216);
                     if (oRU1216.IsSuccess)
                     {
                         result = oRU1216.Content;
@@ -468,6 +486,7 @@ namespace Common
                     break;
                 case "int16":
                     var oRInt1216 = plcObj.PLCRead<short>(addr);
+                    checkResult?.Invoke(oRInt1216);
                     if (oRInt1216.IsSuccess)
                     {
                         result = oRInt1216.Content;
@@ -489,6 +508,7 @@ namespace Common
                     break;
                 case "int32":
                     var oRInt32 = plcObj.PLCRead<int>(addr);
+                    checkResult?.Invoke(oRInt32);
                     if (oRInt32.IsSuccess)
                     {
                         result = oRInt32.Content;
@@ -509,6 +529,7 @@ namespace Common
                     break;
                 case "float":
                     var oRFloat = plcObj.PLCRead<float>(addr);
+                    checkResult?.Invoke(oRFloat);
                     if (oRFloat.IsSuccess)
                     {
                         result = oRFloat.Content;
@@ -530,6 +551,7 @@ namespace Common
                     break;
                 case "double":
                     var oRDouble = plcObj.PLCRead<double>(addr);
+                    checkResult?.Invoke(oRDouble);
                     if (oRDouble.IsSuccess)
                     {
                         result = oRDouble.Content;
@@ -550,6 +572,7 @@ namespace Common
                     break;
                 case "bool":
                     var oRBool = plcObj.PLCRead<bool>(addr);
+                    checkResult?.Invoke(oRBool);
                     if (oRBool.IsSuccess)
                     {
                         if (change == -1)
@@ -580,8 +603,9 @@ namespace Common
         /// <param name="addr">地址</param>
         /// <param name="type">类型</param>
         /// <param name="value">写入值</param>
+        /// <param name="checkResult">检查写入结果（判断是否断线）</param>
         /// <returns></returns>
-        public static bool PLCWrite(this NetworkDeviceBase plcObj, string addr, string type, int change, string value, out string error)
+        public static bool PLCWrite(this NetworkDeviceBase plcObj, string addr, string type, int change, string value, out string error, Action<OperateResult> checkResult = null)
         {
             float ff = change;
             if (change < 0)
@@ -593,6 +617,7 @@ namespace Common
             {
                 case "string":
                     var oRStirng = plcObj.PLCWrite(addr, value);
+                    checkResult?.Invoke(oRStirng);
                     if (oRStirng.IsSuccess)
                     {
                         error = oRStirng.Message;
@@ -605,6 +630,7 @@ namespace Common
                     break;
                 case "uint16":
                     var oRU1216 = plcObj.PLCWrite(addr, value.ConvertUInt16(ff));
+                    checkResult?.Invoke(oRU1216);
                     if (oRU1216.IsSuccess)
                     {
                         error = oRU1216.Message;
@@ -618,6 +644,7 @@ namespace Common
                     break;
                 case "int16":
                     var oRInt1216 = plcObj.PLCWrite(addr, value.ConvertInt16(ff));
+                    checkResult?.Invoke(oRInt1216);
                     if (oRInt1216.IsSuccess)
                     {
                         error = oRInt1216.Message;
@@ -630,6 +657,7 @@ namespace Common
                     break;
                 case "int32":
                     var oRInt32 = plcObj.PLCWrite(addr, value.ConvertInt32(ff));
+                    checkResult?.Invoke(oRInt32);
                     if (oRInt32.IsSuccess)
                     {
                         error = oRInt32.Message;
@@ -642,6 +670,7 @@ namespace Common
                     break;
                 case "float":
                     var oRFLoat = plcObj.PLCWrite(addr, value.ConvertFloat(ff));
+                    checkResult?.Invoke(oRFLoat);
                     if (oRFLoat.IsSuccess)
                     {
                         error = oRFLoat.Message;
@@ -654,6 +683,7 @@ namespace Common
                     break;
                 case "double":
                     var oRDouble = plcObj.PLCWrite(addr, value.ConvertDouble(ff));
+                    checkResult?.Invoke(oRDouble);
                     if (oRDouble.IsSuccess)
                     {
                         error = oRDouble.Message;
@@ -666,6 +696,7 @@ namespace Common
                     break;
                 case "bool":
                     var oRBool = plcObj.PLCWrite(addr, value.ToBoolean(false));
+                    checkResult?.Invoke(oRBool);
                     if (oRBool.IsSuccess)
                     {
                         error = oRBool.Message;

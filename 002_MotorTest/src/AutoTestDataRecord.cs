@@ -1,4 +1,5 @@
 using ClosedXML.Excel;
+using HslCommunication;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -57,9 +58,9 @@ namespace MotorTest
 
             if (item != null)
             {
-                // This stores the earlier scale reading itself, not its difference from the new
-                // reading; with 5.002 recorded earlier, a second visit gets 5.002.
-                diff = item.RsLocation;
+                // The change of the scale reading since that visit: 5.002 earlier and 5.000 now give
+                // -0.002.
+                diff = rsLocation - item.RsLocation;
             }
 
             data.RepeatDifference = diff;
@@ -71,12 +72,13 @@ namespace MotorTest
         /// <summary>
         /// 导出测试数据
         /// </summary>
-        public void ExportTestData()
+        /// <returns>保存失败时带原因</returns>
+        public OperateResult ExportTestData()
         {
             // An empty list writes no file at all, and an existing file at FilePath is left
             // untouched.
             if (ListTestData.Count <= 0)
-                return;
+                return OperateResult.CreateSuccessResult();
 
             using (XLWorkbook wb = new XLWorkbook())
             {
@@ -133,19 +135,19 @@ namespace MotorTest
                         ws0.SheetView.Freeze(1, 1);
                         ws0.Columns().AdjustToContents();
 
-                        // Any failure, such as the file being open in Excel or a bad path, is
-                        // swallowed by the empty catch, so the caller cannot tell whether the file
-                        // was written.
+                        // A failure, such as the file being open in Excel or a bad path, is
+                        // returned to the caller.
                         wb.SaveAs(FilePath);
                         wb.Dispose();
                     }
-                    catch
+                    catch (Exception ex)
                     {
-
+                        return new OperateResult(ex.Message);
                     }
                 }
             }
             GC.Collect();
+            return OperateResult.CreateSuccessResult();
         }
 
         public decimal LastLocation = 0;

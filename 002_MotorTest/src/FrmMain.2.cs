@@ -352,7 +352,11 @@ namespace MotorTest
                     RtsEnable = true
                 };
                 RsMbRtu.SerialPortInni(this.ComConfigRs.PortName, this.ComConfigRs.BaudRate, this.ComConfigRs.DataBits, this.ComConfigRs.StopBits, this.ComConfigRs.Parity);
-                RsMbRtu.Open();
+                var open = RsMbRtu.Open();
+                if (!open.IsSuccess)
+                {
+                    WriteLog($"光栅串口打开失败：{open.Message}");
+                }
                 // Set before the loop starts; btnConnectRs_Click clears it again when the port did not open.
                 Rs_Connect_state = true;
                 //循环读取
@@ -372,8 +376,9 @@ namespace MotorTest
                 }));
                 return RsMbRtu.IsOpen();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                WriteLog($"光栅串口打开失败：{ex.Message}");
                 return false;
             }
         }
@@ -393,7 +398,7 @@ namespace MotorTest
                 int b3 = (arrByte[1] << 16) | (arrByte[2] << 8) | (arrByte[3]);
                 if (arrByte[0] != 0)
                 {
-                    b3 = b3 - 65536;
+                    b3 = b3 - 16777216;
                 }
                 // The count is in 0.0001 mm. For example, bytes 00 01 86 A0 give 100000, which is
                 // read as 10.0000 mm.
@@ -513,12 +518,18 @@ namespace MotorTest
                 // 1.0005. With no records at all it stays 1.
                 newXiShu = listTestData.Average();
             }
-            this.AutoTestDataRecord.ExportTestData();
+            var export = this.AutoTestDataRecord.ExportTestData();
             this.Invoke(new Action(() =>
             {
                 btnAutoTest.Enabled = true;
                 txtNewXiShu.Text = newXiShu.ToString() ?? "";
             }));
+            if (!export.IsSuccess)
+            {
+                WriteLog($"测试数据保存失败：{export.Message}");
+                UIMessageTip.ShowError("测试数据保存失败!", 1000);
+                return;
+            }
             WriteLog("自动测试完成");
             UIMessageTip.ShowOk("自动测试完成!", -1);
         }
@@ -635,7 +646,7 @@ namespace MotorTest
                 if (this.AutoTestParam.TestType)
                 {
                     var newDest = MtDestPos - mMoveValue - this.ZeroPoint.MtLocation;
-                    mMoveValue = newDest - (MtLocation - this.ZeroPoint.MtLocation);
+                    mMoveValue = (MtLocation - this.ZeroPoint.MtLocation) - newDest;
                     SetMtLocation(newDest + this.ZeroPoint.MtLocation);
                 }
                 else
@@ -647,7 +658,7 @@ namespace MotorTest
                 this.AutoTestDataRecord.AddData(current2 - this.ZeroPoint.MtLocation, -mMoveValue,
                     MtLocation - this.ZeroPoint.MtLocation, RsLocation - this.ZeroPoint.RsLocation, MtDestPos - this.ZeroPoint.MtLocation);
                 //判断是否需要重试，缩回方向
-                if (Math.Abs(current - MtLocation + mMoveValue) > this.AutoTestParam.Tolerance
+                if (Math.Abs(current - MtLocation - mMoveValue) > this.AutoTestParam.Tolerance
                     && Math.Abs(RsLocation - rsLast) < Math.Abs(mMoveValue))
                 {
                     retryCount++;
@@ -773,6 +784,7 @@ namespace MotorTest
             else
             {
                 LightStateRs.State = UILightState.Off;
+                RsMbRtu.Close();
                 Rs_Connect_state = false;
             }
         }

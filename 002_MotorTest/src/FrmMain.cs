@@ -393,7 +393,11 @@ namespace MotorTest
                     RtsEnable = true
                 };
                 MtMbRtu.SerialPortInni(ComConfigMt.PortName, ComConfigMt.BaudRate, ComConfigMt.DataBits, ComConfigMt.StopBits, ComConfigMt.Parity);
-                MtMbRtu.Open();
+                var open = MtMbRtu.Open();
+                if (!open.IsSuccess)
+                {
+                    WriteLog($"电机串口打开失败：{open.Message}");
+                }
                 if (MtMbRtu.IsOpen())
                 {
                     MtMotorId = GetMtMotorId();
@@ -514,8 +518,9 @@ namespace MotorTest
 
                 return MtMbRtu.IsOpen();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                WriteLog($"电机串口打开失败：{ex.Message}");
                 return false;
             }
 

@@ -4,7 +4,7 @@ using System;
 namespace DeviceSim
 {
     /// <summary>
-    /// 光栅：寄存器 0–1 为位置（0.0001 mm），首字节为符号，负值低三字节存 值 + 65536
+    /// 光栅：寄存器 0–1 为位置（0.0001 mm），32 位补码，首字节为符号
     /// </summary>
     public class LinearScale : RtuDevice
     {
@@ -22,8 +22,8 @@ namespace DeviceSim
 
         protected override ushort Read(int address)
         {
-            int value = (int)Math.Round(motor.Physical * 10000), low = value < 0 ? value + 65536 : value;
-            ushort[] words = { (ushort)((value < 0 ? 0xFF00 : 0) | low >> 16 & 0xFF), (ushort)low };
+            int value = (int)Math.Round(motor.Physical * 10000);
+            ushort[] words = { (ushort)(value >> 16), (ushort)value };
             return words[address];
         }
 

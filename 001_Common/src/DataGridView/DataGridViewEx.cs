@@ -104,7 +104,7 @@ namespace Common.DataGridView
                 {
                     if (row.Cells[item.Name].Value != DBNull.Value && row.Cells[item.Name].Value != null)
                     {
-                        item.SetValue(t, Convert.ChangeType(row.Cells[item.Name].Value, item.PropertyType));
+                        item.SetValue(t, Convert.ChangeType(row.Cells[item.Name].Value, Nullable.GetUnderlyingType(item.PropertyType) ?? item.PropertyType));
                     }
                 }
                 listData.Add(t);
@@ -148,8 +148,8 @@ namespace Common.DataGridView
                 sqlSugar.Deleteable(dltData).ExecuteCommand();//删除数据
                 sqlSugar.Updateable(sameData).ExecuteCommand();
                 sqlSugar.Insertable(upData).ExecuteCommand();
-                // Tag is not replaced here, so a later call still compares against the list from
-                // LoadData.
+                // What was saved becomes the baseline, so a later call compares against it.
+                dgv.Tag = nNew;
                 return true;
             }
             else
