@@ -290,7 +290,17 @@ namespace Tests
                     form.ComConfigMt.MaxDistance = 1;
                     form.AutoTestParam = new AutoTestParam { TestType = false, MinMove = 0.55m, MaxMove = 0.65m, IntervalTime = 1, TestCount = 1, Tolerance = 0.005m, RetryCount = 0, IsRepeat = false };
                 });
-                List<TestData> rows = Run(rig, "outin.xlsx", 1);
+                // A disabled motor does not move: the test stops at the first miss with every record at 0, and still
+                // exports and keeps the coefficient 1.
+                rig.Host.Click("btnEnable");
+                rig.Shows("btnEnable", "失能");
+                Assert.Single(Run(rig, "still.xlsx", 1));
+                Assert.Equal("1", rig.Text("txtNewXiShu"));
+                // Enabled again, the motor goes on to the step it was given, so the next test starts away from zero.
+                rig.Host.Click("btnEnable");
+                rig.Shows("btnEnable", "使能");
+
+                List<TestData> rows = Run(rig, "outin.xlsx", 2);
                 Assert.Equal(4, rows.Count);
                 Assert.Equal(1m, rows.Where(r => r.MoveDistance > 0).Sum(r => r.MoveDistance));
                 Assert.Equal(-1m, rows.Where(r => r.MoveDistance < 0).Sum(r => r.MoveDistance));
@@ -310,7 +320,7 @@ namespace Tests
                 Assert.True(FormHost.WaitFor(() => rig.Log().Contains("测试数据保存失败"), 20000));
                 rows = rig.Host.Ui(() => form.AutoTestDataRecord.ListTestData.ToList());
                 Assert.Equal(new[] { 0.5m, 0.5m, -0.5m, -0.5m }, rows.Select(r => r.MoveDistance));
-                Assert.Equal(1, rig.Log().Split('\n').Count(l => l.EndsWith("自动测试完成")));
+                Assert.Equal(2, rig.Log().Split('\n').Count(l => l.EndsWith("自动测试完成")));
 
                 rig.Host.Ui(() =>
                 {
@@ -318,7 +328,7 @@ namespace Tests
                     form.AutoTestParam.MaxMove = form.AutoTestParam.MinMove = 0.3m;
                     form.AutoTestParam.RetryCount = 2;
                 });
-                rows = Run(rig, "repeat.xlsx", 2);
+                rows = Run(rig, "repeat.xlsx", 3);
                 Assert.Equal(new[] { 0.3m, -0.3m }, rows.Select(r => r.MoveDistance));
                 Assert.Equal(new[] { 0.3m, 0m }, rows.Select(r => r.MtLocation));
 
@@ -334,7 +344,7 @@ namespace Tests
                 rig.Host.Click("btnAutoTest");
                 rig.Host.Answer(false);
                 System.Threading.Thread.Sleep(1000);
-                Assert.Equal(4, rig.Log().Split('\n').Count(l => l.EndsWith("自动测试开始")));
+                Assert.Equal(5, rig.Log().Split('\n').Count(l => l.EndsWith("自动测试开始")));
             }
         }
 

@@ -509,14 +509,13 @@ namespace MotorTest
             var newXiShu = 1m;
             if (this.AutoTestDataRecord.ListTestData.Count > 0)
             {
-                // Records with MtLocation 0 are left out so the ratio never divides by zero. If
-                // every record is at 0, the filtered sequence is empty and Average throws.
+                // Records with MtLocation 0 are left out so the ratio never divides by zero.
                 var listTestData = from x in this.AutoTestDataRecord.ListTestData
                                    where x.MtLocation != 0
                                    select x.RsLocation / x.MtLocation;
                 // The factor is the mean of the scale/motor ratios: ratios 1.002 and 0.999 give
-                // 1.0005. With no records at all it stays 1.
-                newXiShu = listTestData.Average();
+                // 1.0005. With no records, or every record at 0, it stays 1.
+                newXiShu = listTestData.DefaultIfEmpty(1m).Average();
             }
             var export = this.AutoTestDataRecord.ExportTestData();
             this.Invoke(new Action(() =>
@@ -554,6 +553,9 @@ namespace MotorTest
                 // already within Tolerance of it.
                 SetMtLocation(this.ZeroPoint.MtLocation);
                 Thread.Sleep(AutoTestParam.IntervalTime * 1000);
+                // The first step is checked against the zero, not the position before it.
+                mtLast = this.MtLocation;
+                rsLast = this.RsLocation;
             }
             decimal current = MtLocation;
             while ((MtLocation - this.ZeroPoint.MtLocation) < (this.ComConfigMt.MaxDistance -
