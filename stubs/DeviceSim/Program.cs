@@ -25,7 +25,7 @@ namespace DeviceSim
                 plc.Stop();
                 return;
             }
-            string exe = Path.GetFullPath(args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("stubs", "DeviceSim"), "002_MotorTest"), "MotorTest.exe"));
+            string exe = Path.GetFullPath(args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("stubs", "DeviceSim"), "MotorTest"), "MotorTest.exe"));
             string folder = "/tmp/motortest";
             Directory.CreateDirectory(folder);
             using (PtyPair motorLine = new PtyPair(folder + "/motor", folder + "/motor.dev"))
