@@ -161,8 +161,7 @@ namespace Common
         {
             if (result.ErrorCode < 0)
             {
-                var result1 = ModbusTcp.ConnectServer();
-                this.Status = result1.IsSuccess; ;
+                this.Status = ModbusTcp.ConnectServer().IsSuccess;
             }
         }
     }

@@ -461,11 +461,11 @@ namespace Common
                     }
                     break;
                 case "uint16":
-                    var oRU1216 = plcObj.PLCRead<ushort>(addr);
-                    checkResult?.Invoke(oRU1216);
-                    if (oRU1216.IsSuccess)
+                    var oRUInt16 = plcObj.PLCRead<ushort>(addr);
+                    checkResult?.Invoke(oRUInt16);
+                    if (oRUInt16.IsSuccess)
                     {
-                        result = oRU1216.Content;
+                        result = oRUInt16.Content;
                         if (ff > 0)
                         {
                             result = result.ToFloat(0) / ff;
@@ -480,16 +480,16 @@ namespace Common
                     }
                     else
                     {
-                        result = oRU1216.Message;
+                        result = oRUInt16.Message;
                     }
 
                     break;
                 case "int16":
-                    var oRInt1216 = plcObj.PLCRead<short>(addr);
-                    checkResult?.Invoke(oRInt1216);
-                    if (oRInt1216.IsSuccess)
+                    var oRInt16 = plcObj.PLCRead<short>(addr);
+                    checkResult?.Invoke(oRInt16);
+                    if (oRInt16.IsSuccess)
                     {
-                        result = oRInt1216.Content;
+                        result = oRInt16.Content;
                         if (ff > 0)
                         {
                             result = result.ToFloat(0) / ff;
@@ -503,7 +503,7 @@ namespace Common
                     }
                     else
                     {
-                        result = oRInt1216.Message;
+                        result = oRInt16.Message;
                     }
                     break;
                 case "int32":
@@ -577,7 +577,7 @@ namespace Common
                     {
                         if (change == -1)
                         {
-                            result = !oRBool.Content; ;
+                            result = !oRBool.Content;
                         }
                         else
                         {
@@ -616,43 +616,43 @@ namespace Common
             switch (type?.ToLower())
             {
                 case "string":
-                    var oRStirng = plcObj.PLCWrite(addr, value);
-                    checkResult?.Invoke(oRStirng);
-                    if (oRStirng.IsSuccess)
+                    var oRString = plcObj.PLCWrite(addr, value);
+                    checkResult?.Invoke(oRString);
+                    if (oRString.IsSuccess)
                     {
-                        error = oRStirng.Message;
+                        error = oRString.Message;
                         return true;
                     }
                     else
                     {
-                        error = oRStirng.Message;
+                        error = oRString.Message;
                     }
                     break;
                 case "uint16":
-                    var oRU1216 = plcObj.PLCWrite(addr, value.ConvertUInt16(ff));
-                    checkResult?.Invoke(oRU1216);
-                    if (oRU1216.IsSuccess)
+                    var oRUInt16 = plcObj.PLCWrite(addr, value.ConvertUInt16(ff));
+                    checkResult?.Invoke(oRUInt16);
+                    if (oRUInt16.IsSuccess)
                     {
-                        error = oRU1216.Message;
+                        error = oRUInt16.Message;
                         return true;
                     }
                     else
                     {
-                        error = oRU1216.Message;
+                        error = oRUInt16.Message;
                     }
 
                     break;
                 case "int16":
-                    var oRInt1216 = plcObj.PLCWrite(addr, value.ConvertInt16(ff));
-                    checkResult?.Invoke(oRInt1216);
-                    if (oRInt1216.IsSuccess)
+                    var oRInt16 = plcObj.PLCWrite(addr, value.ConvertInt16(ff));
+                    checkResult?.Invoke(oRInt16);
+                    if (oRInt16.IsSuccess)
                     {
-                        error = oRInt1216.Message;
+                        error = oRInt16.Message;
                         return true;
                     }
                     else
                     {
-                        error = oRInt1216.Message;
+                        error = oRInt16.Message;
                     }
                     break;
                 case "int32":
@@ -669,16 +669,16 @@ namespace Common
                     }
                     break;
                 case "float":
-                    var oRFLoat = plcObj.PLCWrite(addr, value.ConvertFloat(ff));
-                    checkResult?.Invoke(oRFLoat);
-                    if (oRFLoat.IsSuccess)
+                    var oRFloat = plcObj.PLCWrite(addr, value.ConvertFloat(ff));
+                    checkResult?.Invoke(oRFloat);
+                    if (oRFloat.IsSuccess)
                     {
-                        error = oRFLoat.Message;
+                        error = oRFloat.Message;
                         return true;
                     }
                     else
                     {
-                        error = oRFLoat.Message;
+                        error = oRFloat.Message;
                     }
                     break;
                 case "double":

@@ -93,8 +93,7 @@ namespace Common
         /// <returns></returns>
         public static bool AnyData<T>(this ISugarQueryable<T> queryable)
         {
-            bool b = (queryable.QueryBuilder.AsTables.FirstOrDefault().Value != " (-- No table ) t ");
-            if (b == false)
+            if (queryable.QueryBuilder.AsTables.FirstOrDefault().Value == " (-- No table ) t ")
             {
                 return false;
             }
@@ -110,8 +109,7 @@ namespace Common
         public static List<T> ToListEx<T>(this ISugarQueryable<T> queryable)
         {
 
-            bool b = (queryable.QueryBuilder.AsTables.FirstOrDefault().Value != " (-- No table ) t ");
-            if (b == false)
+            if (queryable.QueryBuilder.AsTables.FirstOrDefault().Value == " (-- No table ) t ")
             {
                 return new List<T>();
             }
@@ -127,8 +125,7 @@ namespace Common
         public static List<T> ToOffsetPageEx<T>(this ISugarQueryable<T> queryable, int pageNumber, int pageSize)
         {
 
-            bool b = (queryable.QueryBuilder.AsTables.FirstOrDefault().Value != " (-- No table ) t ");
-            if (b == false)
+            if (queryable.QueryBuilder.AsTables.FirstOrDefault().Value == " (-- No table ) t ")
             {
                 return new List<T>();
             }
@@ -144,8 +141,7 @@ namespace Common
         public static List<T> ToOffsetPageEx<T>(this ISugarQueryable<T> queryable, int pageNumber, int pageSize,out int totalNumber)
         {
             totalNumber = 0;
-            bool b = (queryable.QueryBuilder.AsTables.FirstOrDefault().Value != " (-- No table ) t ");
-            if (b == false)
+            if (queryable.QueryBuilder.AsTables.FirstOrDefault().Value == " (-- No table ) t ")
             {
                 return new List<T>();
             }
@@ -169,8 +165,8 @@ namespace Common
                 }
                 try
                 {
-                    var sss = sugar.Queryable<T>().SplitTable(tas => tas.InTableNames(item.TableName)).ToList();
-                    foreach (var s in sss)
+                    var rows = sugar.Queryable<T>().SplitTable(tas => tas.InTableNames(item.TableName)).ToList();
+                    foreach (var s in rows)
                     {
                         sugar.Deleteable<T>(s).SplitTable().ExecuteCommand();
                         Thread.Sleep(10);

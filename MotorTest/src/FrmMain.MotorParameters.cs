@@ -110,8 +110,8 @@ namespace MotorTest
         {
             // Scaled by 10 and truncated toward zero, e.g. 1.25 gives 12 (0x000C). The
             // decimal-to-short cast throws OverflowException outside about ±3276.7.
-            short sNewPos = (short)(newValue * 10);
-            byte[] byteArray = ConverHelper.NumberToBytesBigEndian(sNewPos);
+            short sNewValue = (short)(newValue * 10);
+            byte[] byteArray = ConverHelper.NumberToBytesBigEndian(sNewValue);
 
             byte regAddress = 0;
             if (typeT == "P")
@@ -152,12 +152,10 @@ namespace MotorTest
 
         private void SetMtMinSpeed(decimal newValue)
         {
-            short sNewPos = (short)(newValue * 10);
-            byte[] byteArray = ConverHelper.NumberToBytesBigEndian(sNewPos);
+            short sNewValue = (short)(newValue * 10);
+            byte[] byteArray = ConverHelper.NumberToBytesBigEndian(sNewValue);
 
-            byte regAddress = 0;
-
-            regAddress = 0x34;
+            byte regAddress = 0x34;
             OperateResult<byte[]> result = MtMbRtu.ReadFromCoreServer(new byte[] { (byte)MtMotorId, 0x06, 0x00, regAddress, byteArray[0], byteArray[1] });
 
             if (result.IsSuccess)
@@ -174,12 +172,10 @@ namespace MotorTest
         {
             // Scaled by 1000 rather than 10, e.g. 0.987 gives 987. The cast throws
             // OverflowException outside about ±32.767.
-            short sNewPos = (short)(newValue * 1000);
-            byte[] byteArray = ConverHelper.NumberToBytesBigEndian(sNewPos);
+            short sNewValue = (short)(newValue * 1000);
+            byte[] byteArray = ConverHelper.NumberToBytesBigEndian(sNewValue);
 
-            byte regAddress = 0;
-
-            regAddress = 0x35;
+            byte regAddress = 0x35;
             OperateResult<byte[]> result = MtMbRtu.ReadFromCoreServer(new byte[] { (byte)MtMotorId, 0x06, 0x00, regAddress, byteArray[0], byteArray[1] });
 
             if (result.IsSuccess)

@@ -395,15 +395,14 @@ namespace MotorTest
             {
                 var arrByte = res.Content;
                 //转换正负数
-                int b3 = (arrByte[1] << 16) | (arrByte[2] << 8) | (arrByte[3]);
+                int count = (arrByte[1] << 16) | (arrByte[2] << 8) | (arrByte[3]);
                 if (arrByte[0] != 0)
                 {
-                    b3 = b3 - 16777216;
+                    count = count - 16777216;
                 }
                 // The count is in 0.0001 mm. For example, bytes 00 01 86 A0 give 100000, which is
                 // read as 10.0000 mm.
-                var value = (decimal)b3 / 10000m;
-                return value;
+                return count / 10000m;
             }
             else
             {
@@ -521,7 +520,7 @@ namespace MotorTest
             this.Invoke(new Action(() =>
             {
                 btnAutoTest.Enabled = true;
-                txtNewXiShu.Text = newXiShu.ToString() ?? "";
+                txtNewXiShu.Text = newXiShu.ToString();
             }));
             if (!export.IsSuccess)
             {
@@ -885,7 +884,7 @@ namespace MotorTest
                 }
                 lblMtCurrent.Text = this.MtCurrent.ToString() + "mA";
                 lblMtTemperature.Text = this.MtTemperature.ToString() + "°C";
-                lblXiShu.Text = MTXiShu.ToString() ?? "";
+                lblXiShu.Text = MTXiShu.ToString();
                 // Versions below 1008 are flagged red, and 0 is shown as normal.
                 if (this.MTVer >= 1008 || this.MTVer == 0)
                 {

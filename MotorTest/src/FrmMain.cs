@@ -474,7 +474,7 @@ namespace MotorTest
 
                             Thread.Sleep(20);
                             if (_blnChangID || !Ms_Connect_state) continue;
-                            decimal XiShu = GetMtXiSHuValue();
+                            decimal XiShu = GetMtXiShuValue();
                             if (XiShu != -9999) MTXiShu = XiShu;
                             Thread.Sleep(20);
                             if (_blnChangID || !Ms_Connect_state) continue;
@@ -573,8 +573,7 @@ namespace MotorTest
             if (read.IsSuccess)
             {
                 short a = ConverHelper.BytesToShortBigEndian(read.Content);
-                decimal c = a;
-                return c;
+                return a;
             }
             return -9999;
         }
@@ -594,8 +593,7 @@ namespace MotorTest
             {
                 short a = ConverHelper.BytesToShortBigEndian(read.Content);
                 // Written by SetMtMinSpeed in tenths, so it is read back the same way.
-                decimal c = a / 10m;
-                return c;
+                return a / 10m;
             }
             return -9999;
         }
@@ -616,8 +614,7 @@ namespace MotorTest
                 short a = ConverHelper.BytesToShortBigEndian(read.Content);
                 // The signed raw value is in thousandths, e.g. 12345 gives 12.345 and -1000 gives
                 // -1.000.
-                decimal c = a / 1000.0m;
-                return c;
+                return a / 1000.0m;
             }
             return -9999;
         }
@@ -636,8 +633,7 @@ namespace MotorTest
             if (read.IsSuccess)
             {
                 short a = ConverHelper.BytesToShortBigEndian(read.Content);
-                decimal c = a / 1000.0m;
-                return c;
+                return a / 1000.0m;
             }
             return -9999;
         }
@@ -676,13 +672,12 @@ namespace MotorTest
             {
                 short a = ConverHelper.BytesToShortBigEndian(read.Content);
                 // The raw value is in tenths, e.g. 253 gives 25.3.
-                decimal c = a / 10m;
-                return c;
+                return a / 10m;
             }
             return -9999;
         }
 
-        private decimal GetMtXiSHuValue()
+        private decimal GetMtXiShuValue()
         {
             OperateResult<byte[]> read = MtMbRtu.ReadFromCoreServer(new byte[]
             {
@@ -697,8 +692,7 @@ namespace MotorTest
             {
                 short a = ConverHelper.BytesToShortBigEndian(read.Content);
                 // The raw value is in thousandths, e.g. 1500 gives 1.5.
-                decimal c = a / 1000m;
-                return c;
+                return a / 1000m;
             }
             return -9999;
         }

@@ -119,7 +119,7 @@ namespace Common.DataGridView
             if (dgv.Tag is List<T> list)
             {
                 List<T> nNew = dgv.GetData<T>(); //表格中新的数据
-                List<T> oldData = (List<T>)dgv.Tag;//原始数据
+                List<T> oldData = list;//原始数据
                 List<T> sameData = new List<T>();//重复的
                 List<T> dltData = new List<T>();//已删除的
                 List<T> upData = new List<T>(); //新增的

@@ -62,8 +62,7 @@ namespace Common.Log
         {
             // Gives a name like "yyyy-MM-dd_Error.log" in LogPath. An empty log name leaves the
             // name ending in "_.log".
-            string str =Path.Combine( LogPath,date.ToString("yyyy-MM-dd") + "_" + _logName + ".log");
-            return str;
+            return Path.Combine( LogPath,date.ToString("yyyy-MM-dd") + "_" + _logName + ".log");
         }
         /// <summary>
         /// 将队列的日志写入本地文件

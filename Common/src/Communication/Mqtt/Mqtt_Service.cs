@@ -45,11 +45,11 @@ namespace Common.Communication.Mqtt
             OnMqttMessageReceived?.Invoke(message.Topic, message.Payload);
         }
 
-        private int MqttServer_ClientVerification(HslCommunication.MQTT.MqttSession mqttSession, string clientId, string userName, string passwrod)
+        private int MqttServer_ClientVerification(HslCommunication.MQTT.MqttSession mqttSession, string clientId, string userName, string password)
         {
             // Returning 0 accepts the client; any other value rejects it. The credentials are
             // compared with User and Password as plain strings.
-            if(userName == User && passwrod == Password)
+            if(userName == User && password == Password)
             {
                 return 0;
             }
