@@ -54,7 +54,7 @@ namespace DeviceSim
                     {
                         clients.Add(client);
                     }
-                    new Thread(Serve) { IsBackground = true }.Start(client);
+                    new Thread(() => Serve(client)) { IsBackground = true }.Start();
                 }
             }
             catch
@@ -63,9 +63,8 @@ namespace DeviceSim
             }
         }
 
-        private void Serve(object state)
+        private void Serve(Socket client)
         {
-            var client = (Socket)state;
             try
             {
                 var reader = new BinaryReader(new NetworkStream(client));

@@ -255,15 +255,15 @@ namespace SqlSugar
             }
             var props = typeof(T).GetProperties();
             var keys = props.Where(p => p.GetCustomAttribute<SugarColumn>()?.IsPrimaryKey == true).ToArray();
-            var used = _kind == "INSERT" ? props : _kind == "DELETE" ? keys : props.Except(keys).Concat(keys).ToArray();
-            int set = _kind == "UPDATE" ? props.Length - keys.Length : 0;
-            var eq = used.Select((p, i) => $"\"{p.Name}\"=@p{i}").ToArray();
+            var columns = _kind == "INSERT" ? props : _kind == "DELETE" ? keys : props.Except(keys).Concat(keys).ToArray();
+            int setCount = _kind == "UPDATE" ? props.Length - keys.Length : 0;
+            var assignments = columns.Select((p, i) => $"\"{p.Name}\"=@p{i}").ToArray();
             var splitField = props.FirstOrDefault(p => p.GetCustomAttribute<SplitFieldAttribute>() != null);
             if (_split && splitField == null)
             {
                 throw new InvalidOperationException(typeof(T).Name + " 没有 SplitField 分表字段");
             }
-            string where = " WHERE " + string.Join(" AND ", eq.Skip(set));
+            string where = " WHERE " + string.Join(" AND ", assignments.Skip(setCount));
             int count = 0;
             foreach (var row in _rows)
             {
@@ -274,9 +274,9 @@ namespace SqlSugar
                     table += "_" + date.AddDays(-(((int)date.DayOfWeek + 6) % 7)).ToString("yyyyMMdd");
                 }
                 string sql = _kind == "INSERT"
-                    ? $"INSERT INTO \"{table}\" ({string.Join(",", used.Select(p => "\"" + p.Name + "\""))}) VALUES ({string.Join(",", used.Select((p, i) => "@p" + i))})"
-                    : _kind == "UPDATE" ? $"UPDATE \"{table}\" SET {string.Join(",", eq.Take(set))}{where}" : $"DELETE FROM \"{table}\"{where}";
-                count += _db.Execute(sql, used.Select((p, i) => new SugarParameter("@p" + i, p.GetValue(row))).ToArray());
+                    ? $"INSERT INTO \"{table}\" ({string.Join(",", columns.Select(p => "\"" + p.Name + "\""))}) VALUES ({string.Join(",", columns.Select((p, i) => "@p" + i))})"
+                    : _kind == "UPDATE" ? $"UPDATE \"{table}\" SET {string.Join(",", assignments.Take(setCount))}{where}" : $"DELETE FROM \"{table}\"{where}";
+                count += _db.Execute(sql, columns.Select((p, i) => new SugarParameter("@p" + i, p.GetValue(row))).ToArray());
             }
             return count;
         }

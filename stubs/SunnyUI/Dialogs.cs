@@ -52,7 +52,7 @@ namespace Sunny.UI
     }
 
     /// <summary>
-    /// 模态对话框：文字、可选的数字输入框、确定/取消
+    /// 模态对话框：文字、可选的输入框、确定/取消
     /// </summary>
     internal class UIDialogForm : Form
     {

@@ -119,7 +119,7 @@ namespace HslCommunication.MQTT
                     int type = header >> 4;
                     if (type == 3)
                     {
-                        MqttHelper.ParsePublish(header, body, out string topic, out byte[] payload, out int id);
+                        MqttHelper.ParsePublish(header, body, out string topic, out byte[] payload, out _);
                         OnMqttMessageReceived?.Invoke(this, topic, payload);
                     }
                     else if (type == 5)

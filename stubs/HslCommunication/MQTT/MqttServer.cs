@@ -39,14 +39,14 @@ namespace HslCommunication.MQTT
         {
             listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
-            TcpListener l = listener;
+            TcpListener current = listener;
             new Thread(() =>
             {
                 try
                 {
                     while (true)
                     {
-                        TcpClient tcp = l.AcceptTcpClient();
+                        TcpClient tcp = current.AcceptTcpClient();
                         new Thread(() => Serve(tcp)) { IsBackground = true }.Start();
                     }
                 }
@@ -131,7 +131,7 @@ namespace HslCommunication.MQTT
                         int qos = header >> 1 & 3;
                         if (qos > 0)
                         {
-                            MqttHelper.Write(s, MqttHelper.Packet(qos == 1 ? 0x40 : 0x50, MqttHelper.Id(id)));
+                            MqttHelper.Write(s, MqttHelper.Packet(qos == 1 ? 0x40 : 0x50, MqttHelper.Word(id)));
                         }
                     }
                     else if (header == 0x62)

@@ -88,15 +88,15 @@ namespace HslCommunication.MQTT
             return ms.ToArray();
         }
 
-        public static byte[] Id(int id)
+        public static byte[] Word(int value)
         {
-            return new[] { (byte)(id >> 8), (byte)id };
+            return new[] { (byte)(value >> 8), (byte)value };
         }
 
         public static byte[] Str(string s)
         {
             byte[] b = Encoding.UTF8.GetBytes(s ?? "");
-            return Id(b.Length).Concat(b).ToArray();
+            return Word(b.Length).Concat(b).ToArray();
         }
 
         public static string ReadStr(byte[] body, ref int i)
@@ -108,7 +108,7 @@ namespace HslCommunication.MQTT
 
         public static byte[] Publish(string topic, byte[] payload, int qos, int id)
         {
-            return Packet(0x30 | qos << 1, Str(topic), qos > 0 ? Id(id) : new byte[0], payload ?? new byte[0]);
+            return Packet(0x30 | qos << 1, Str(topic), qos > 0 ? Word(id) : new byte[0], payload ?? new byte[0]);
         }
 
         public static void ParsePublish(int header, byte[] body, out string topic, out byte[] payload, out int id)

@@ -105,7 +105,7 @@ namespace HslCommunication.ModBus
                                 reply.RemoveRange(length, reply.Count - length);
                                 break;
                             }
-                            // 上一次未等待应答的写入回显
+                            // 上一次未等待应答的写入迟到的应答
                             reply.RemoveRange(0, length);
                             continue;
                         }
