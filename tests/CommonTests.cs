@@ -73,7 +73,7 @@ namespace Tests
         public void SettingsDefaultWithoutTheRegistryKey()
         {
             // MotorTest's classes read Application.ProductName from their own assembly under Mono.
-            Registry.CurrentUser.DeleteSubKeyTree(@"Software\MotorTest", false);
+            Registry.CurrentUser.DeleteSubKeyTree(KeyPath, false);
             var rs = new ComConfigRs();
             rs.ReadConfig();
             var auto = new AutoTestParam();

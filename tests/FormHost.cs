@@ -157,7 +157,7 @@ namespace Tests
     /// </summary>
     public abstract class KeepsSettings : IDisposable
     {
-        private const string KeyPath = @"Software\MotorTest";
+        protected const string KeyPath = @"Software\MotorTest";
         private readonly Dictionary<string, object> values;
 
         protected KeepsSettings()

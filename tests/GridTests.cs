@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -111,12 +110,8 @@ namespace Tests
                 dgv.DataErrorEx();
                 dgv.RaiseDataError(new FormatException(message));
             }
-            string file = LogFilePlus.LogPath + DateTime.Now.ToString("yyyy-MM-dd") + "_.log";
-            var end = DateTime.Now.AddSeconds(10);
-            while (!(File.Exists(file) && File.ReadAllText(file).Contains(message)) && DateTime.Now < end)
-            {
-                Thread.Sleep(100);
-            }
+            string file = Path.Combine(LogFilePlus.LogPath, DateTime.Now.ToString("yyyy-MM-dd") + "_.log");
+            FormHost.WaitFor(() => File.Exists(file) && File.ReadAllText(file).Contains(message), 10000);
             Assert.Contains(message, File.ReadAllText(file));
         }
 

@@ -8,13 +8,14 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
 namespace Tests
 {
     /// <summary>
-    /// Motor jobs through FrmMain, with the motor controller and the linear scale stand-ins on socat pty pairs.
+    /// The motor and scale operations driven through FrmMain, with the motor controller and the linear scale stand-ins on socat pty pairs.
     /// </summary>
     public class MotorTests : KeepsSettings
     {
@@ -343,7 +344,7 @@ namespace Tests
                 // A cancelled file choice starts no test, even after earlier runs.
                 rig.Host.Click("btnAutoTest");
                 rig.Host.Answer(false);
-                System.Threading.Thread.Sleep(1000);
+                Thread.Sleep(1000);
                 Assert.Equal(5, rig.Log().Split('\n').Count(l => l.EndsWith("自动测试开始")));
             }
         }

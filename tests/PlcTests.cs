@@ -12,10 +12,10 @@ namespace Tests
     {
         internal static int FreePort()
         {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
             return port;
         }
 
@@ -112,7 +112,7 @@ namespace Tests
                 slave.Start();
                 Assert.True(FormHost.WaitFor(() => plc.ConnectStatus, 10000));
                 slave.Stop();
-                Assert.False(plc.PLCWrite("int16", "DB1.100", 0, "8", out string error));
+                Assert.False(plc.PLCWrite("int16", "DB1.100", 0, "8", out _));
                 Assert.False(plc.ConnectStatus);
             }
             finally

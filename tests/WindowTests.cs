@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The MotorTest window's own jobs, through FrmMain as Program starts it.
+    /// The MotorTest window's own settings and actions, through FrmMain as Program starts it.
     /// </summary>
     public class WindowTests : KeepsSettings
     {
@@ -54,17 +54,17 @@ namespace Tests
                 Func<string> saved = () => { var p = new AutoTestParam(); p.ReadConfig(); return $"{p.MinMove}|{p.MaxMove}|{p.IntervalTime}|{p.TestCount}|{p.Tolerance}|{p.RetryCount}|{p.TestType}|{p.IsRepeat}"; };
                 Tab(host, 3);
                 host.Ui(() => { host.Get<UISwitch>("swTestType").Active = false; host.Get<UICheckBox>("chkRepeat").Checked = true; });
-                Type(host, fields, "0.02|0.05|1|3|0.005|2");
+                TypeInto(host, fields, "0.02|0.05|1|3|0.005|2");
                 Assert.Contains("保存成功!", Save(host, "BtnSaveAuto"));
                 Assert.Equal("0.02|0.05|1|3|0.005|2|False|True", saved());
 
-                Type(host, new[] { "txtMinMove", "txtMaxMove" }, "0.5|0.1");
+                TypeInto(host, new[] { "txtMinMove", "txtMaxMove" }, "0.5|0.1");
                 Assert.Contains("最小调节量不能大于最大调节量!", Save(host, "BtnSaveAuto"));
                 Assert.Equal("0.02|0.05|1|3|0.005|2|False|True", saved());
 
                 host.Click("swTestType");
                 Assert.Equal("0.5|False", host.Ui(() => host.Get<UITextBox>("txtMaxMove").Text + "|" + host.Get<UITextBox>("txtMaxMove").Enabled));
-                Type(host, new[] { "txtMinMove" }, "0.03");
+                TypeInto(host, new[] { "txtMinMove" }, "0.03");
                 Assert.Equal("0.03", Shown(host, "txtMaxMove"));
 
                 Tab(host, 0);
@@ -113,10 +113,10 @@ namespace Tests
             {
                 Tab(host, tab);
                 Assert.Equal(stored, Shown(host, fields));
-                Type(host, fields, typed);
+                TypeInto(host, fields, typed);
                 Assert.Contains("保存成功!", Save(host, saveButton));
                 Assert.Equal(typed, saved());
-                Type(host, fields.Take(2).ToArray(), "/tmp/unsaved|1");
+                TypeInto(host, fields.Take(2).ToArray(), "/tmp/unsaved|1");
                 Tab(host, 0);
                 Tab(host, tab);
                 Assert.Equal(typed, Shown(host, fields));
@@ -131,7 +131,7 @@ namespace Tests
         /// <summary>
         /// Types '|'-separated values: text into text boxes and the port combo, an item name into the enum combos.
         /// </summary>
-        private static void Type(FormHost host, string[] fields, string values)
+        private static void TypeInto(FormHost host, string[] fields, string values)
         {
             var v = values.Split('|');
             host.Ui(() =>
